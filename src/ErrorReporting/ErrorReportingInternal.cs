@@ -152,7 +152,7 @@ namespace NationalInstruments.ErrorReporting
                 DumpType = dumpType;
                 DumpPath = dumpPath;
 
-                User sentryUser = new User();
+                SentryUser sentryUser = new SentryUser();
                 SentryOptions sentryOptions = new SentryOptions();
 
                 InitializeUDCSettingsFile();
@@ -438,7 +438,7 @@ namespace NationalInstruments.ErrorReporting
         /// </summary>
         /// <param name="scope">Sentry scope</param>
         /// <param name="user">Sentry user</param>
-        private void ConfigureScope(Scope scope, User user)
+        private void ConfigureScope(Scope scope, SentryUser user)
         {
             // An empty UID leaves the scope without a user.
             if (!string.IsNullOrWhiteSpace(user.Id))
@@ -592,7 +592,7 @@ namespace NationalInstruments.ErrorReporting
         /// Always returns the event, so a failure while enriching or dumping never drops the report
         /// itself.
         /// </summary>
-        private SentryEvent BeforeSendCallback(SentryEvent sentryEvent, Hint hint)
+        private SentryEvent BeforeSendCallback(SentryEvent sentryEvent, SentryHint hint)
         {
             try
             {
@@ -654,8 +654,8 @@ namespace NationalInstruments.ErrorReporting
                 // Only minidumps are attached; full dumps remain in the dump directory.
                 if (dumpType == DumpType.MiniDump)
                 {
-                    var attachmentContent = new FileAttachmentContent(generateFilename, deleteOnClose);
-                    var attachment = new Attachment(AttachmentType.Default, attachmentContent, filename);
+                    var attachmentContent = new Helpers.FileAttachmentContent(generateFilename, deleteOnClose);
+                    var attachment = new SentryAttachment(AttachmentType.Default, attachmentContent, filename, null);
                     hint.Attachments.Add(attachment);
                     _logger.LogInfo("Minidump attached " + generateFilename + ".");
                 }

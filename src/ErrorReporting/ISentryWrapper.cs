@@ -9,7 +9,7 @@ namespace NationalInstruments.ErrorReporting
     /// </summary>
     internal interface ISentryWrapper
     {
-        void Initialize(SentryOptions options, Func<SentryEvent, Hint, SentryEvent> beforeSendCallback = null);
+        void Initialize(SentryOptions options, Func<SentryEvent, SentryHint, SentryEvent> beforeSendCallback = null);
 
         SentryId CaptureException(Exception exception, Action<Scope> configureScope);
 

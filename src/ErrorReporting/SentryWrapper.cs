@@ -8,7 +8,7 @@ namespace NationalInstruments.ErrorReporting
     /// </summary>
     internal sealed class SentryWrapper : ISentryWrapper
     {
-        public void Initialize(SentryOptions options, Func<SentryEvent, Hint, SentryEvent> beforeSendCallback)
+        public void Initialize(SentryOptions options, Func<SentryEvent, SentryHint, SentryEvent> beforeSendCallback)
         {
             // The callback must be on the options before Init reads them.
             options.SetBeforeSend(beforeSendCallback);
