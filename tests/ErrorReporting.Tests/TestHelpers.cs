@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Microsoft.Win32;
-using NationalInstruments.ErrorReporting;
 using NationalInstruments.ErrorReporting.Configuration;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -116,16 +115,25 @@ namespace NationalInstruments.ErrorReporting.Tests
     /// </summary>
     internal sealed class SettingsFile : IUDCSettingsFileParser
     {
-        private readonly string _path = Path.GetTempFileName();
+        private readonly string _json;
 
         public SettingsFile(string json)
         {
-            File.WriteAllText(_path, json);
+            _json = json;
         }
 
         public UDCSettingsFile ParseTopLevelSettings(string settingsPath)
         {
-            return new UDCSettingsFileParser().ParseTopLevelSettings(_path);
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, _json);
+                return new UDCSettingsFileParser().ParseTopLevelSettings(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 
@@ -166,13 +174,12 @@ namespace NationalInstruments.ErrorReporting.Tests
         /// Starts ErrorReporter with a fresh ErrorReportingInternal whose settings point the web
         /// pipeline config at the listener; extraSettings are added to the EVRABEX section.
         /// </summary>
-        public static ErrorReportingInternal Start(Listener listener, string extraSettings = "", string udcCommon = "{}",
+        public static void Start(Listener listener, string extraSettings = "", string udcCommon = "{}",
             string productName = "Product", string productVersion = "1.0", DumpType dumpType = DumpType.None, string dumpPath = "", bool debug = false)
         {
             var settings = new SettingsFile($"{{ \"UDCCommon\": {udcCommon}, \"EVRABEX\": {{ \"WebPipelineConfiguration\": \"{listener.ConfigUrl}\" {extraSettings} }} }}");
             var wrapper = new ErrorReportingInternal(debug, udcSettingsFileParser: settings);
             ErrorReporter.Initialize(productName, productVersion, wrapper, listener.Dsn, dumpType, dumpPath);
-            return wrapper;
         }
 
         public static JObject Tags(JObject sentryEvent) => (JObject)sentryEvent["tags"] ?? new JObject();
