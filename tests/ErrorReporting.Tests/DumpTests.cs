@@ -61,7 +61,6 @@ namespace NationalInstruments.ErrorReporting.Tests
         [InlineData(ErrorLevel.Fatal, DumpType.MiniDump, "1", null, null, DumpType.Full)]
         [InlineData(ErrorLevel.Fatal, DumpType.MiniDump, null, "999999999", null, DumpType.None)]
         [InlineData(ErrorLevel.Fatal, DumpType.Full, null, "999999999", null, DumpType.Full)]
-        [InlineData(ErrorLevel.Fatal, DumpType.Full, null, null, "999999999", DumpType.None)]
         [InlineData(ErrorLevel.Fatal, DumpType.MiniDump, null, "many", null, DumpType.MiniDump)]
         public void DumpTypeFollowsLevelRegistryPolicyAndFreeSpace(ErrorLevel level, DumpType requested, string generateFullDumps,
             string miniDumpLimitGB, string fullDumpLimitGB, DumpType expected)

@@ -24,7 +24,6 @@ namespace NationalInstruments.ErrorReporting.Tests
     internal sealed class Listener : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
-        private readonly Thread _thread;
 
         public Listener()
         {
@@ -34,8 +33,7 @@ namespace NationalInstruments.ErrorReporting.Tests
             probe.Stop();
             _listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
             _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true };
-            _thread.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
         }
 
         public int Port { get; }
