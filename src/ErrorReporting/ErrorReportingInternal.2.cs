@@ -388,7 +388,7 @@ namespace NationalInstruments.ErrorReporting
             {
                 // Under Wine, a missing NAME or VERSION key throws, is logged, and the method
                 // returns "Unknown".
-                return this.wineDetector.CheckUnderWine() ? $"{this.linuxOSInfo.Value["NAME"]} {this.linuxOSInfo.Value["VERSION"]}" : $"{SentryConstants.WindowsOSName} {Environment.OSVersion.Version}";
+                return this.wineDetector.CheckUnderWine() ? $"{this.linuxOSInfo.Value["NAME"]} {this.linuxOSInfo.Value["VERSION"]}" : $"{GetOSName()} {Environment.OSVersion.Version}";
             }
             catch (Exception ex)
             {
@@ -544,7 +544,7 @@ namespace NationalInstruments.ErrorReporting
                 if (dumpType == DumpType.Minidump)
                 {
                     // Attach dump now, it will be cleaned up after it is sent.
-                    var attachmentContent = new FileAttachmentContent(dumpFile, !writeToCache); // Delete file when it is closed if it is not going to be cached to disk
+                    var attachmentContent = new Helpers.FileAttachmentContent(dumpFile, !writeToCache); // Delete file when it is closed if it is not going to be cached to disk
                     var attachment = new Attachment(AttachmentType.Default, attachmentContent, fileName);
                     hint.Attachments.Add(attachment);
                     logger.LogInfo($"Minidump attached {dumpFile}.");

@@ -499,8 +499,8 @@ namespace NationalInstruments.ErrorReporting
                     return _linuxOSInfo.Value["NAME"] + " " + _linuxOSInfo.Value["VERSION"];
                 }
 
-                // Gives a string such as "Windows 10.0.19045.0".
-                return string.Format("{0} {1}", "Windows", Environment.OSVersion.Version);
+                // The OS name and its version, such as "Windows 10.0.19045.0".
+                return string.Format("{0} {1}", GetOSName(), Environment.OSVersion.Version);
             }
             catch (Exception ex)
             {

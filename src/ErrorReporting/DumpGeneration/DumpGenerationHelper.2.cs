@@ -62,9 +62,9 @@ namespace NationalInstruments.ErrorReporting.DumpGeneration
 
                 // A value that is not a number throws, and the catch treats that as enough space.
                 var minimumSpace = int.Parse(minimumSpaceGB);
-                // Integer division rounds down and the comparison is strict: with 5.9 GB free and
-                // a limit of 5, 5 > 5 is false.
-                return (driveInfo.GetAvailableSpaceInBytes() / GigaByte) > minimumSpace;
+                // Integer division rounds down and the limit itself is enough: with 5.9 GB free
+                // and a limit of 5, 5 >= 5 is true.
+                return (driveInfo.GetAvailableSpaceInBytes() / GigaByte) >= minimumSpace;
             }
             catch (Exception ex)
             {

@@ -80,9 +80,9 @@ namespace NationalInstruments.ErrorReporting.DumpGeneration
 
                 int limit = int.Parse(requiredDiskSpace, CultureInfo.InvariantCulture);
 
-                // Integer division floors free space to whole gigabytes, and the test is strict.
-                // With 10.9 GB free and a limit of 10, it checks 10 > 10, which is false.
-                return driveInfo.GetAvailableSpaceInBytes() / Gigabyte > limit;
+                // Integer division floors free space to whole gigabytes, and the limit itself is
+                // enough. With 10.9 GB free and a limit of 10, it checks 10 >= 10, which is true.
+                return driveInfo.GetAvailableSpaceInBytes() / Gigabyte >= limit;
             }
             catch (Exception e)
             {
