@@ -55,16 +55,18 @@ namespace NationalInstruments.UDC.Core.ComputerInfo.InternalStatus
 
         private static IPStatus ExecuteWindowsPing(string serverToPing)
         {
-            var pingSender = new Ping();
-            try
+            using (var pingSender = new Ping())
             {
-                var reply = pingSender.Send(serverToPing, PingTimeout);
-                return reply.Status;
-            }
-            catch (PingException)
-            {
-                // A PingException, such as for a name that cannot be resolved, becomes Unknown.
-                return IPStatus.Unknown;
+                try
+                {
+                    var reply = pingSender.Send(serverToPing, PingTimeout);
+                    return reply.Status;
+                }
+                catch (PingException)
+                {
+                    // A PingException, such as for a name that cannot be resolved, becomes Unknown.
+                    return IPStatus.Unknown;
+                }
             }
         }
 
@@ -84,15 +86,17 @@ namespace NationalInstruments.UDC.Core.ComputerInfo.InternalStatus
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            var outPing = Process.Start(pingStartInfo);
-            // A null from Process.Start, or a process still running after the timeout, counts as
-            // failure.
-            var hasExited = outPing?.WaitForExit(PingTimeout) ?? false;
-            // Only exit code 0 counts as reachable.
-            var isExitSuccess = hasExited && outPing.ExitCode == 0;
-            if (!isExitSuccess)
+            using (var outPing = Process.Start(pingStartInfo))
             {
-                return IPStatus.Unknown;
+                // A null from Process.Start, or a process still running after the timeout, counts
+                // as failure.
+                var hasExited = outPing?.WaitForExit(PingTimeout) ?? false;
+                // Only exit code 0 counts as reachable.
+                var isExitSuccess = hasExited && outPing.ExitCode == 0;
+                if (!isExitSuccess)
+                {
+                    return IPStatus.Unknown;
+                }
             }
             return IPStatus.Success;
         }
