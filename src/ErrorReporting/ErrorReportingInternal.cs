@@ -7,6 +7,7 @@ using NationalInstruments.ErrorReporting.Configuration;
 using NationalInstruments.ErrorReporting.DumpGeneration;
 using NationalInstruments.ErrorReporting.Helpers;
 using NationalInstruments.ErrorReporting.Logging;
+using NationalInstruments.UDC.Core.Configuration;
 using NationalInstruments.UDC.Core.Configuration.WebPipelineConfiguration.Internal;
 using NationalInstruments.UDC.Core.ComputerInfo.InternalStatus;
 using NationalInstruments.UDC.Core.ComputerInfo.InternalStatus.Internal;
@@ -17,6 +18,7 @@ using System.Runtime.InteropServices;
 using NationalInstruments.UDC.Core.ComputerInfo.Internal;
 using System.Collections.Generic;
 using System.Diagnostics;
+using SentryConstants = NationalInstruments.ErrorReporting.Configuration.SentryConstants;
 
 namespace NationalInstruments.ErrorReporting
 {
@@ -165,9 +167,8 @@ namespace NationalInstruments.ErrorReporting
                 if (_debug)
                 {
                     sentryOptions.Debug = _debug;
-                    Guid g = Guid.NewGuid();
                     // The GUID gives each process its own log file in the temp folder.
-                    string logFilePath = Path.Combine(Path.GetTempPath(), string.Format("ErrorReporting-{0}.txt", g));
+                    string logFilePath = Path.Combine(Path.GetTempPath(), string.Format("ErrorReporting-{0}.txt", Guid.NewGuid()));
                     sentryOptions.DiagnosticLogger = new FileLogger(logFilePath, true);
                     // From here on, this class logs to the same file as the SDK.
                     _logger = sentryOptions.DiagnosticLogger;
@@ -201,7 +202,7 @@ namespace NationalInstruments.ErrorReporting
                 sentryOptions.FlushTimeout = TimeSpan.FromSeconds(FlushTimeoutSeconds);
                 // This is a placeholder; BeforeSendCallback replaces it with the internal status
                 // when one is found.
-                sentryOptions.Environment = "Unknown";
+                sentryOptions.Environment = SentryConstants.Unknown;
 
                 // Must run after DumpType and DumpPath are set and before Sentry starts, since the
                 // send callback reads DumpGenerationEnabled.
@@ -302,7 +303,7 @@ namespace NationalInstruments.ErrorReporting
                 }
                 if (!string.IsNullOrWhiteSpace(message))
                 {
-                    context.Add("message", message);
+                    context.Add(SentryConstants.MessageContextKey, message);
                 }
 
                 // This scope applies only to this one event, so the fingerprint, level and message
@@ -312,13 +313,13 @@ namespace NationalInstruments.ErrorReporting
                     if (fingerprints.Any())
                     {
                         scope.SetFingerprint(fingerprints);
-                        scope.SetTag("ErrorId", errorId);
+                        scope.SetTag(SentryConstants.ErrorIdKey, errorId);
                     }
                     // The level is converted by a numeric cast; see ErrorLevelHelper.
                     scope.Level = ErrorLevelHelper.ConvertToSentryLevel(level);
                     if (context.Any())
                     {
-                        scope.Contexts["Extra"] = context;
+                        scope.Contexts[SentryConstants.ExtraContextKey] = context;
                     }
                 };
 
@@ -417,19 +418,18 @@ namespace NationalInstruments.ErrorReporting
                 var uri = new Uri(_udcSettingsFile.EVRABEX.WebPipelineConfiguration);
                 var json = _webPipelineConfigurationDownloader.Download(uri);
 
-                string serverName;
                 var settings = _webPipelineConfigurationParser.Parse(json);
-                if (settings.TryGetValue("ServerToPing", out serverName))
+                if (settings.TryGetValue(ConfigurationConstants.ServerToPing, out string serverName))
                 {
                     return _internalStatusChecker.GetInternalStatus(serverName, _udcSettingsFile.UDCCommon.MS);
                 }
 
-                return "Unknown";
+                return SentryConstants.Unknown;
             }
             catch (Exception ex)
             {
                 _logger.LogError("Error determining internal status.", ex);
-                return "Unknown";
+                return SentryConstants.Unknown;
             }
         }
 
@@ -456,8 +456,8 @@ namespace NationalInstruments.ErrorReporting
             string osName = GetOSName();
             string osInfo = GetOSInfo();
 
-            sentryEvent.SetTag("host.os.name", osName);
-            sentryEvent.SetTag("host.os", osInfo);
+            sentryEvent.SetTag(SentryConstants.OSNameTagKey, osName);
+            sentryEvent.SetTag(SentryConstants.OSTagKey, osInfo);
             _logger.LogInfo("SetOSInfoTags: " + osName + " " + osInfo);
         }
 
@@ -470,15 +470,15 @@ namespace NationalInstruments.ErrorReporting
             {
                 if (_wineDetector.CheckUnderWine())
                 {
-                    return "Linux Wine";
+                    return LinuxInfoConstants.WineOsName;
                 }
 
-                if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
-                    return "Windows";
-                } else if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
+                    return SentryConstants.WindowsOSName;
+                } else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
-                    return "Linux";
+                    return LinuxInfoConstants.OsName;
                 }
             }
             catch (Exception ex)
@@ -486,7 +486,7 @@ namespace NationalInstruments.ErrorReporting
                 _logger.LogError("Error in GetOSName.", ex);
             }
 
-            return "Unknown";
+            return SentryConstants.Unknown;
         }
 
         private string GetOSInfo()
@@ -496,7 +496,7 @@ namespace NationalInstruments.ErrorReporting
                 if (_wineDetector.CheckUnderWine())
                 {
                     // A missing NAME or VERSION key throws, which is caught and gives "Unknown".
-                    return _linuxOSInfo.Value["NAME"] + " " + _linuxOSInfo.Value["VERSION"];
+                    return _linuxOSInfo.Value[LinuxInfoConstants.OsDistro] + " " + _linuxOSInfo.Value[LinuxInfoConstants.OsVersion];
                 }
 
                 // The OS name and its version, such as "Windows 10.0.19045.0".
@@ -507,17 +507,17 @@ namespace NationalInstruments.ErrorReporting
                 _logger.LogError("Error in GetOSInfo.", ex);
             }
 
-            return "Unknown";
+            return SentryConstants.Unknown;
         }
 
         private void SetErrorReportingAssemblyInfoTags(SentryEvent sentryEvent)
         {
-            SetFileInfoTags(sentryEvent, _errorReportingAssemblyFileInfo.Value, "evrabex.client.name", "evrabex.client.version");
+            SetFileInfoTags(sentryEvent, _errorReportingAssemblyFileInfo.Value, SentryConstants.ErrorReportingAssemblyNameTagKey, SentryConstants.ErrorReportingAssemblyVersionTagKey);
         }
 
         private void SetProductAssemblyInfoTags(SentryEvent sentryEvent)
         {
-            SetFileInfoTags(sentryEvent, _productAssemblyFileInfo.Value, "product.assembly.name", "product.assembly.version");
+            SetFileInfoTags(sentryEvent, _productAssemblyFileInfo.Value, SentryConstants.ProductAssemblyNameTagKey, SentryConstants.ProductAssemblyVersionTagKey);
         }
 
         /// <summary>
