@@ -42,12 +42,12 @@ namespace NationalInstruments.ErrorReporting.DumpGeneration
 
                 // Only the exact string "1" forces full dumps. A lookup that throws falls back to
                 // "0".
-                var generateFullDumps = TryGetRegistryValue(registryInfo, Registry.LocalMachine, ErrorReporterRegistryPath, "GenerateFullDumps", "0", logger) == "1";
+                var generateFullDumps = TryGetRegistryValue(registryInfo, Registry.LocalMachine, ErrorReporterRegistryPath, DumpGenerationConstants.GenerateFullDumpKey, "0", logger) == "1";
 
                 // Full is chosen when it is requested or when the registry forces it.
                 var shouldGenerateFullDumps = requestedDumpType == DumpType.Full || generateFullDumps;
                 // Full dumps and minidumps have separate free-space limits.
-                var dumpLimitKey = shouldGenerateFullDumps ? "MinFreeDiskSpaceGB" : "MinidumpMinFreeDiskSpaceGB";
+                var dumpLimitKey = shouldGenerateFullDumps ? DumpGenerationConstants.FullDumpFreeDiskSpaceKey : DumpGenerationConstants.MiniDumpFreeDiskSpaceKey;
 
                 if (DoesRootDriveHaveEnoughSpace(registryInfo, driveInfo, dumpLimitKey, logger))
                 {

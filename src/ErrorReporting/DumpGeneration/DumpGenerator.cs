@@ -74,8 +74,8 @@ namespace NationalInstruments.ErrorReporting.DumpGeneration
             {
                 return _registryInfo.GetRegistryValue(
                     Registry.LocalMachine,
-                    @"SOFTWARE\National Instruments\Common\Services\EVRABEXCommon",
-                    "DumpGeneratorPath");
+                    DumpGenerationConstants.EVRABEXCommonRegistryPath,
+                    DumpGenerationConstants.DumpGeneratorPathKey);
             }
             catch (Exception e)
             {
