@@ -21,14 +21,14 @@ namespace NationalInstruments.UDC.Core.ComputerInfo.InternalStatus
         public string GetInternalStatus(string serverToPing, string currentStatus)
         {
             // Once Internal, the status stays Internal without pinging.
-            if (currentStatus == "Internal")
+            if (currentStatus == InternalStatusConstants.Internal)
             {
-                return "Internal";
+                return InternalStatusConstants.Internal;
             }
             else if (string.IsNullOrEmpty(serverToPing))
             {
                 // No server means "Unknown", and no ping is sent.
-                return "Unknown";
+                return InternalStatusConstants.Unknown;
             }
 
             var registryAdapter = new RegistryInfo();
@@ -48,9 +48,9 @@ namespace NationalInstruments.UDC.Core.ComputerInfo.InternalStatus
             // Every non-success status, including Unknown from a failed lookup, gives External.
             if (status != IPStatus.Success)
             {
-                return "External";
+                return InternalStatusConstants.External;
             }
-            return "Internal";
+            return InternalStatusConstants.Internal;
         }
 
         private static IPStatus ExecuteWindowsPing(string serverToPing)
@@ -86,13 +86,13 @@ namespace NationalInstruments.UDC.Core.ComputerInfo.InternalStatus
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            using (var outPing = Process.Start(pingStartInfo))
+            using (var pingProcess = Process.Start(pingStartInfo))
             {
                 // A null from Process.Start, or a process still running after the timeout, counts
                 // as failure.
-                var hasExited = outPing?.WaitForExit(PingTimeout) ?? false;
+                var hasExited = pingProcess?.WaitForExit(PingTimeout) ?? false;
                 // Only exit code 0 counts as reachable.
-                var isExitSuccess = hasExited && outPing.ExitCode == 0;
+                var isExitSuccess = hasExited && pingProcess.ExitCode == 0;
                 if (!isExitSuccess)
                 {
                     return IPStatus.Unknown;
