@@ -1,4 +1,5 @@
 using System;
+using NationalInstruments.UDC.Core.Configuration;
 
 namespace NationalInstruments.ErrorReporting.Configuration
 {
@@ -15,11 +16,9 @@ namespace NationalInstruments.ErrorReporting.Configuration
                 MS = SentryConstants.Unknown,
             };
 
-            // Same URL as the EVRABEXSettings default and
-            // ConfigurationConstants.DefaultCeipWebPipelineConfiguration.
             EVRABEX = new EVRABEXSettings
             {
-                WebPipelineConfiguration = "https://api.telemetry.example/routing/api/CEIP-3.json"
+                WebPipelineConfiguration = ConfigurationConstants.DefaultCeipWebPipelineConfiguration
             };
         }
 
@@ -94,9 +93,8 @@ namespace NationalInstruments.ErrorReporting.Configuration
             {
                 // Reporting is on by default. Debug and CacheMiniDumpsOnDisk default to false.
                 Enabled = true;
-                WebPipelineConfiguration = "https://api.telemetry.example/routing/api/CEIP-3.json";
-                // 25 seconds.
-                WriteDumpTimeout = 25;
+                WebPipelineConfiguration = ConfigurationConstants.DefaultCeipWebPipelineConfiguration;
+                WriteDumpTimeout = ErrorReportingInternal.DumpGenerationTimeoutSeconds;
             }
 
             /// <summary>
