@@ -57,15 +57,13 @@ namespace NationalInstruments.ErrorReporting.DumpGeneration
                 arguments.Add($"{DumpType.Full}");
             }
 
-            var processStartInfo = new ProcessStartInfo
+            return new ProcessStartInfo
             {
                 FileName = _dumpGeneratorPath.Value,
                 Arguments = string.Join(" ", arguments),
                 WindowStyle = ProcessWindowStyle.Hidden,
                 CreateNoWindow = true
             };
-
-            return processStartInfo;
         }
 
         private string GetDumpGeneratorPath()

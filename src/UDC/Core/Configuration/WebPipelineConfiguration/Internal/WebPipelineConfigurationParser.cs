@@ -90,7 +90,7 @@ namespace NationalInstruments.UDC.Core.Configuration.WebPipelineConfiguration.In
         internal static IEnumerable<String> RequiredCommonSettingsKeys { get; } =
             new List<string>()
             {
-                "UploadServer",
+                ConfigurationConstants.UploadServer,
             };
 
         public IEnumerable<WebPipelineConfigurationSetting> Parse(string configurationBlob)
@@ -190,7 +190,7 @@ namespace NationalInstruments.UDC.Core.Configuration.WebPipelineConfiguration.In
                         var versionSettings = udcBinaryVersion.Value.ToObject<Dictionary<string, string>>();
                         foreach (var versionSetting in versionSettings)
                         {
-                            if (versionSetting.Key != "WebPipelineKS")
+                            if (versionSetting.Key != ConfigurationConstants.WebPipelineKillSwitchName)
                             {
                                 settings.Add(new WebPipelineConfigurationSetting(versionSetting.Key,
                                     versionSetting.Value));
